@@ -71,4 +71,15 @@ namespace MideRelService
         }
 
     } // end of class program
+
+    /// <summary>
+    /// The Windows service named MideRel, the name that Main looks for.
+    /// </summary>
+    public class MSPService : ServiceBase
+    {
+        public MSPService()
+        {
+            ServiceName = "MideRel";
+        }
+    }
 } // end of namespace MideRelService
