@@ -89,7 +89,7 @@ namespace Tests
         public static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MSP");
         private readonly List<string> _made = new List<string>();
 
-        public string Add(string relativePath, string text)
+        public void Add(string relativePath, string text)
         {
             string path = Path.Combine(Folder, relativePath);
             for (string dir = Path.GetDirectoryName(path); !Directory.Exists(dir); dir = Path.GetDirectoryName(dir))
@@ -97,7 +97,6 @@ namespace Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, text);
             _made.Add(path);
-            return path;
         }
 
         public void Dispose()
