@@ -50,6 +50,7 @@ namespace MideRel
 
 			if (sourceImage.PixelFormat != PixelFormat.Format4bppIndexed)
 			{
+				sourceImage.Dispose();
 				return WRONG_SOURCE_IMAGE_FORMAT;
 			}
 

@@ -51,13 +51,11 @@ namespace SPCommon
         {
             get
             {
-                // Empty string when no socket is open; otherwise the text of the local endpoint
-                // before its first colon.
+                // Empty string when no socket is open; otherwise the address of the local endpoint.
                 if (_tcpClient != null && _tcpClient.Connected)
                 {
-                    string ipPort = _tcpClient.Client.LocalEndPoint.ToString();
-                    var ipaddr = ipPort.Split(':');
-                    return ipaddr[0];
+                    var ipPort = (System.Net.IPEndPoint)_tcpClient.Client.LocalEndPoint;
+                    return ipPort.Address.ToString();
                 }
                 else return "";
             }
