@@ -100,7 +100,7 @@ namespace MideRel
             catch (Exception ex)
             {
                 // Failures are logged and the window keeps running.
-                Logger.Log(2, "Something is wrong! " + ex.Message);
+                Logger.Log(Logger.Level.Normal, "Something is wrong! " + ex.Message);
             }
         }
 
@@ -111,19 +111,19 @@ namespace MideRel
         private static void SystemEvents_SessionSwitch(object sender, SessionSwitchEventArgs e)
         {
             // To check for the backup flag file, the watchdog sets this flag when launching the user backup.
-            string FetchestFlagFile = UserDirectoryPath + "\\_wb";
+            string backupFlagFile = UserDirectoryPath + "\\_wb";
 
             try
             {
-                ClientInfo _clientInfo = new ClientInfo();
-                string sFile = MSPDirectoryPath + "\\" + _clientInfo.UserName + "\\_ssfle";
+                ClientInfo clientInfo = new ClientInfo();
+                string sFile = MSPDirectoryPath + "\\" + clientInfo.UserName + "\\_ssfle";
 
                 // Only a lock while the backup flag exists leaves the marker in place; any other
                 // reason, or a lock without the flag, wipes the marker and ends the application.
-                if (e.Reason.ToString() == "SessionLock" && File.Exists(FetchestFlagFile))
+                if (e.Reason.ToString() == "SessionLock" && File.Exists(backupFlagFile))
                 {
                     // The user folder is never created here, so without it no marker is written.
-                    if (Directory.Exists(MSPDirectoryPath + "\\" + _clientInfo.UserName) == true)
+                    if (Directory.Exists(MSPDirectoryPath + "\\" + clientInfo.UserName) == true)
                     {
                         if (File.Exists(sFile) == false)
                         {
