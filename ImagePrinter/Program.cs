@@ -29,9 +29,7 @@ namespace MideRel
 						
             linesToPrint[1] = _clientInfo.License.Substring(10, 7).ToUpperInvariant();
 
-			int retVal = PrintLinesInBitmapFile(sourceFile, linesToPrint, textColors);			
-				
-			return retVal;
+			return PrintLinesInBitmapFile(sourceFile, linesToPrint, textColors);
 		}
 
 		static int PrintLinesInBitmapFile(string sourceBitmapFile, string[] linesToPrint, Color[] textColors)
@@ -54,8 +52,7 @@ namespace MideRel
 				return WRONG_SOURCE_IMAGE_FORMAT;
 			}
 
-			Bitmap printedImage = null;
-			printedImage = PrintLinesInBitmap(sourceImage, linesToPrint, textColors);
+			Bitmap printedImage = PrintLinesInBitmap(sourceImage, linesToPrint, textColors);
 			
 			string outputImageFileName = GenerateOutputFileName(sourceBitmapFile);
 
@@ -76,9 +73,7 @@ namespace MideRel
 		}
 		static Bitmap PrintLinesInBitmap(Bitmap sourceImage, string[] linesToPrint, Color[] textColors)
 		{
-			Bitmap imageCopy24pp = null;
-			
-			imageCopy24pp = new Bitmap(sourceImage.Width, sourceImage.Height, PixelFormat.Format24bppRgb);
+			Bitmap imageCopy24pp = new Bitmap(sourceImage.Width, sourceImage.Height, PixelFormat.Format24bppRgb);
 			Graphics g = Graphics.FromImage(imageCopy24pp);
 
              
@@ -106,13 +101,13 @@ namespace MideRel
 			return encodedImage;
 		}
 
-		static unsafe Bitmap EncodeAs4bppImage(Bitmap rgbImage, ColorPalette pallette)
+		static unsafe Bitmap EncodeAs4bppImage(Bitmap rgbImage, ColorPalette palette)
 		{
 			int width = rgbImage.Width;
 			int height = rgbImage.Height;
 
 			Bitmap encodedImage = new Bitmap(width, height, PixelFormat.Format4bppIndexed);
-			encodedImage.Palette = pallette;
+			encodedImage.Palette = palette;
 			BitmapData rgbImageData = rgbImage.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, rgbImage.PixelFormat);
 			BitmapData encodedImageData = encodedImage.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, encodedImage.PixelFormat);
 			byte* pRgbBits = (byte*)rgbImageData.Scan0.ToPointer();
@@ -129,12 +124,12 @@ namespace MideRel
 				{
 					if (x % 2 == 0)
 					{
-						int colorIndex = GetClosestColor(pRgb[2], pRgb[1], pRgb[0], pallette.Entries);
+						int colorIndex = GetClosestColor(pRgb[2], pRgb[1], pRgb[0], palette.Entries);
 						*pEncodedBit |= (byte)(colorIndex << 4);
 					}
 					else
 					{
-						int colorIndex = GetClosestColor(pRgb[2], pRgb[1], pRgb[0], pallette.Entries);
+						int colorIndex = GetClosestColor(pRgb[2], pRgb[1], pRgb[0], palette.Entries);
 						*pEncodedBit |= (byte)colorIndex;
 						++pEncodedBit;
 					}
@@ -177,7 +172,7 @@ namespace MideRel
 			String commonApplicationData =  Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 			string outputImageFileName = commonApplicationData + "\\MSP\\bimage1.bmp";
 			
-			while (File.Exists(outputImageFileName))
+			if (File.Exists(outputImageFileName))
 			{
 				return "";
 			}
