@@ -9,9 +9,8 @@ namespace CoreAudioSample
         {
 			Application.EnableVisualStyles();
 
-            MMDevice defaultDevice = null;
             MMDeviceEnumerator DevEnum = new MMDeviceEnumerator();
-            defaultDevice = DevEnum.GetDefaultAudioEndpoint(CoreAudioApi.EDataFlow.eRender, CoreAudioApi.ERole.eMultimedia);
+            MMDevice defaultDevice = DevEnum.GetDefaultAudioEndpoint(CoreAudioApi.EDataFlow.eRender, CoreAudioApi.ERole.eMultimedia);
             // Scalar range is 0.0 to 1.0, so 1.00f means full volume.
             defaultDevice.AudioEndpointVolume.MasterVolumeLevelScalar = 1.00f;
             // Volume and mute are separate settings, so raising the level alone would leave a
