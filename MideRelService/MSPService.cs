@@ -66,7 +66,7 @@ namespace MideRelService
             else
             {
                 // Start normally
-                ServiceBase.Run(new MSPService());
+                ServiceBase.Run(newService);
             }
         }
 
