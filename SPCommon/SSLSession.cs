@@ -54,8 +54,8 @@ namespace SPCommon
                 // Empty string when no socket is open; otherwise the address of the local endpoint.
                 if (_tcpClient != null && _tcpClient.Connected)
                 {
-                    var ipPort = (System.Net.IPEndPoint)_tcpClient.Client.LocalEndPoint;
-                    return ipPort.Address.ToString();
+                    var localEndPoint = (System.Net.IPEndPoint)_tcpClient.Client.LocalEndPoint;
+                    return localEndPoint.Address.ToString();
                 }
                 else return "";
             }
